@@ -1,0 +1,9 @@
+namespace GARLAVIO.Crypto
+{
+	public enum CharSet
+	{
+		ASCII = 0,
+		UniCode = 1
+	}
+
+}
