@@ -155,7 +155,7 @@ namespace GARLAVIO.Crypto
 					Encrypting(AsyncSourceFile, AsyncDestinationFile, this.Key, Iv, AsyncOverwrite);
 					break;
 				case AsyncMethods.MemoryEncrypt:
-					Encrypting(AsyncSource, this.Key, this.Iv);
+					TextCompleted(Encrypting(AsyncSource, this.Key, this.Iv));
 					break;
 				case AsyncMethods.StreamEncrypt:
 					Encrypting(AsyncStreamSource, AsyncStreamDestintation, this.Key, this.Iv);
@@ -164,11 +164,20 @@ namespace GARLAVIO.Crypto
 					Decrypting(AsyncSourceFile, AsyncDestinationFile, this.Key, Iv, AsyncOverwrite);
 					break;
 				case AsyncMethods.MemoryDecrypt:
-					Decrypting(AsyncSource, this.Key, this.Iv);
+					TextCompleted(Decrypting(AsyncSource, this.Key, this.Iv));
 					break;
 				case AsyncMethods.StreamDecrypt:
 					Decrypting(AsyncStreamSource, AsyncStreamDestintation, this.Key, Iv);
 					break;
+			}
+		}
+
+		private void TextCompleted(string text)
+		{
+			if((null != text) && (0 != text.Length) && (null != this.ProcessCompleted))
+			{
+				EventComplete ec = new EventComplete(this.EventKey);
+				this.ProcessCompleted(text, ec);
 			}
 		}
 
