@@ -72,10 +72,10 @@ namespace GARLAVIO.ezScreenCapture
 		internal static ColorMatrix ColorMatrixColorIntensity(float red, float green, float blue, float alpha)
 		{
 			ColorMatrix colorMatrix = new ColorMatrix(new float[][] 
-			{new float[] {alpha, 0, 0, 0, 0},
-			 new float[] {0, red, 0, 0, 0},
-			 new float[] {0, 0, green, 0, 0},
-			 new float[] {0, 0, 0, blue, 0},
+			{new float[] {red, 0, 0, 0, 0},
+			 new float[] {0, green, 0, 0, 0},
+			 new float[] {0, 0, blue, 0, 0},
+			 new float[] {0, 0, 0, alpha, 0},
 			 new float[] {0, 0, 0, 0, 0, 1}});
 
 			return colorMatrix;
