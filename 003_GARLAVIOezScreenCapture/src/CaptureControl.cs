@@ -572,6 +572,7 @@ namespace GARLAVIO.ezScreenCapture
             //Create Form
             ScreenCanvas = new Form();
 			ScreenCanvas.FormBorderStyle = FormBorderStyle.None;
+			ScreenCanvas.StartPosition = FormStartPosition.Manual;
 			ScreenCanvas.KeyPreview = false;
 			ScreenCanvas.Text = "";
 
