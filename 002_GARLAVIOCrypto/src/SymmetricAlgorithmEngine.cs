@@ -301,6 +301,9 @@ namespace GARLAVIO.Crypto
 						}
 					}
 				}
+				// a stream that stays open still needs the last, padded block
+				if(this.PersistentStream)
+					cs.FlushFinalBlock();
 			}
 			catch(Exception ex)
 			{
@@ -501,6 +504,8 @@ namespace GARLAVIO.Crypto
 			}
 			catch(Exception ex)
 			{
+				// closing it again in finally would repeat the failed final block and throw
+				cs = null;
 				if(null != this.ErrorMessage)
 				{
 					EventError eerr = new EventError(this.EventKey, ex.Message);
@@ -564,6 +569,8 @@ namespace GARLAVIO.Crypto
 			}
 			catch(Exception ex)
 			{
+				// closing it again in finally would repeat the failed final block and throw
+				cs = null;
 				if(null != this.ErrorMessage)
 				{
 					EventError eerr = new EventError(this.EventKey, ex.Message);
@@ -657,6 +664,8 @@ namespace GARLAVIO.Crypto
 			}
 			catch(Exception ex)
 			{
+				// closing it again in finally would repeat the failed final block and throw
+				cs = null;
 				if(null != this.ErrorMessage)
 				{
 					EventError eerr = new EventError(this.EventKey, ex.Message);
