@@ -427,7 +427,7 @@ namespace GARLAVIO.AlertPOP
             Rectangle r = new Rectangle();
             foreach (IMPOPForm IM in IMFormList)
             {
-                r = IM.TitleRect;
+                r = IM.RectangleToScreen(IM.TitleRect);
                 if (r.Contains(Cursor.Position))
                     return true;
             }
@@ -443,7 +443,7 @@ namespace GARLAVIO.AlertPOP
             Rectangle r = new Rectangle();
             foreach (IMPOPForm IM in IMFormList)
             {
-                r = IM.MessageRect;
+                r = IM.RectangleToScreen(IM.MessageRect);
                 if (r.Contains(Cursor.Position))
                     return true;
             }
