@@ -13,21 +13,21 @@ namespace GARLAVIO.Tests
 	public class CaptureControlTests : IDisposable
 	{
 		private static readonly Color Known = Color.FromArgb(200, 100, 50);
-		private static readonly Rectangle ScreenBounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
+		private static readonly Rectangle ScreenBounds = Screen.PrimaryScreen.Bounds;
 
 		private readonly List<string> events = new List<string>();
 		private CaptureControl capture;
 
 		public CaptureControlTests()
 		{
-			Screen.Clear();
+			Display.Clear();
 		}
 
 		public void Dispose()
 		{
 			if (capture != null)
 				capture.Dispose();
-			Screen.Clear();
+			Display.Clear();
 		}
 
 		private void NewCapture(CaptureControl control)
@@ -46,7 +46,7 @@ namespace GARLAVIO.Tests
 			form.BackColor = colour;
 			form.Bounds = bounds;
 			form.Show();
-			Screen.Pump(300);
+			Display.Pump(300);
 			return form;
 		}
 
@@ -65,7 +65,7 @@ namespace GARLAVIO.Tests
 
 		private static void AssertTrialBand(Bitmap image)
 		{
-			Screen.AssertColor(Color.Black, image.GetPixel(4, image.Height - 29), 0);
+			Display.AssertColor(Color.Black, image.GetPixel(4, image.Height - 29), 0);
 		}
 
 		[Fact]
@@ -76,11 +76,11 @@ namespace GARLAVIO.Tests
 			capture.CaptureType = CaptureTypes.FullScreen;
 
 			capture.Capture();
-			Assert.True(Screen.WaitFor(() => events.Count == 2));
+			Assert.True(Display.WaitFor(() => events.Count == 2));
 
 			Assert.Equal(new[] { "ImageCaptured", "ImageCapturedEnded" }, events);
 			Assert.Equal(ScreenBounds.Size, capture.Image.Size);
-			Screen.AssertColor(Known, capture.Image.GetPixel(ScreenBounds.Width / 2, ScreenBounds.Height / 2), 0);
+			Display.AssertColor(Known, capture.Image.GetPixel(ScreenBounds.Width / 2, ScreenBounds.Height / 2), 0);
 			AssertTrialBand(capture.Image);
 		}
 
@@ -94,10 +94,10 @@ namespace GARLAVIO.Tests
 
 			capture.Capture();
 			Assert.False(parent.Visible);
-			Assert.True(Screen.WaitFor(() => events.Count == 2));
+			Assert.True(Display.WaitFor(() => events.Count == 2));
 
 			Assert.True(parent.Visible);
-			Screen.AssertColor(Known, capture.Image.GetPixel(400, 275), 0);
+			Display.AssertColor(Known, capture.Image.GetPixel(400, 275), 0);
 		}
 
 		[Fact]
@@ -108,19 +108,19 @@ namespace GARLAVIO.Tests
 			NewCapture(new CaptureControl());
 
 			capture.Capture();
-			Assert.True(Screen.WaitFor(() => Canvas() != null), "no capture canvas");
-			Screen.Pump(300);
+			Assert.True(Display.WaitFor(() => Canvas() != null), "no capture canvas");
+			Display.Pump(300);
 			// the canvas shows a faded copy of the screen: contrast 0.5 after brightness 0.8
-			Screen.AssertColor(Color.FromArgb(202, 152, 127), Screen.PixelAt(new Point(600, 500)), 3);
+			Display.AssertColor(Color.FromArgb(202, 152, 127), Display.PixelAt(new Point(600, 500)), 3);
 
-			Screen.XDoTool("mousemove 250 150 mousedown 1 sleep 0.2 mousemove 350 250 sleep 0.2 mousemove 450 350 sleep 0.2 mouseup 1");
-			Assert.True(Screen.WaitFor(() => events.Count == 2));
+			Display.XDoTool("mousemove 250 150 mousedown 1 sleep 0.2 mousemove 350 250 sleep 0.2 mousemove 450 350 sleep 0.2 mouseup 1");
+			Assert.True(Display.WaitFor(() => events.Count == 2));
 
 			Assert.Equal(new[] { "ImageCaptured", "ImageCapturedEnded" }, events);
 			Assert.Null(Canvas());
 			Assert.Equal(new Size(200, 200), capture.Image.Size);
-			Screen.AssertColor(Color.Blue, capture.Image.GetPixel(100, 100), 0);
-			Screen.AssertColor(Known, capture.Image.GetPixel(190, 60), 0);
+			Display.AssertColor(Color.Blue, capture.Image.GetPixel(100, 100), 0);
+			Display.AssertColor(Known, capture.Image.GetPixel(190, 60), 0);
 			AssertTrialBand(capture.Image);
 		}
 
@@ -130,9 +130,9 @@ namespace GARLAVIO.Tests
 			NewCapture(new CaptureControl());
 
 			capture.Capture();
-			Assert.True(Screen.WaitFor(() => Canvas() != null), "no capture canvas");
-			Screen.XDoTool("mousemove 500 400 key Escape");
-			Assert.True(Screen.WaitFor(() => events.Count == 1));
+			Assert.True(Display.WaitFor(() => Canvas() != null), "no capture canvas");
+			Display.XDoTool("mousemove 500 400 key Escape");
+			Assert.True(Display.WaitFor(() => events.Count == 1));
 
 			Assert.Equal(new[] { "ImageCapturedEnded" }, events);
 			Assert.Null(Canvas());
@@ -161,7 +161,7 @@ namespace GARLAVIO.Tests
 				case "InvertColor": capture.InvertColor(ref image); break;
 			}
 
-			Screen.AssertColor(Color.FromArgb(red, green, blue), image.GetPixel(1, 1));
+			Display.AssertColor(Color.FromArgb(red, green, blue), image.GetPixel(1, 1));
 		}
 
 		[Fact]
@@ -178,7 +178,7 @@ namespace GARLAVIO.Tests
 			using (Bitmap saved = new Bitmap(file))
 			{
 				Assert.Equal(new Size(20, 10), saved.Size);
-				Screen.AssertColor(Color.FromArgb(124, 124, 124), saved.GetPixel(10, 5));
+				Display.AssertColor(Color.FromArgb(124, 124, 124), saved.GetPixel(10, 5));
 			}
 			File.Delete(file);
 		}

@@ -15,14 +15,14 @@ namespace GARLAVIO.Tests
 
 		public PopupWindowTests()
 		{
-			Screen.Clear();
+			Display.Clear();
 			popup.TitleMessage = "Title";
 			popup.Message = "A message for the test";
 		}
 
 		public void Dispose()
 		{
-			Screen.Clear();
+			Display.Clear();
 		}
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace GARLAVIO.Tests
 
 		private Form WaitInPlace()
 		{
-			Assert.True(Screen.WaitFor(() => popup.Visible), "the pop-up did not come into place");
+			Assert.True(Display.WaitFor(() => popup.Visible), "the pop-up did not come into place");
 			return Popups().Last();
 		}
 
@@ -65,12 +65,12 @@ namespace GARLAVIO.Tests
 			Assert.False(popup.Visible);
 			Form form = WaitInPlace();
 
-			Rectangle area = System.Windows.Forms.Screen.GetWorkingArea(form);
+			Rectangle area = Screen.GetWorkingArea(form);
 			Assert.Equal(area.Bottom, form.Bottom);
 			Assert.Equal(area.Right, form.Right);
 			Assert.InRange(form.Width, TextRenderer.MeasureText(popup.Message, popup.MsgFont).Width - 10, 300);
-			Screen.AssertColor(Color.Red, Screen.PixelAt(new Point(form.Right - 4, form.Top + 4)));
-			Screen.AssertColor(Color.Blue, Screen.PixelAt(new Point(form.Right - 4, form.Bottom - 4)));
+			Display.AssertColor(Color.Red, Display.PixelAt(new Point(form.Right - 4, form.Top + 4)));
+			Display.AssertColor(Color.Blue, Display.PixelAt(new Point(form.Right - 4, form.Bottom - 4)));
 		}
 
 		[Fact]
@@ -89,10 +89,10 @@ namespace GARLAVIO.Tests
 
 			Form form = ShowAndWait("images");
 
-			Screen.AssertColor(Color.Lime, Screen.PixelAt(new Point(form.Right - 8, form.Top + 6)));
-			Assert.NotEqual(Color.Lime.ToArgb(), Screen.PixelAt(new Point(form.Left + 8, form.Top + 6)).ToArgb());
-			Assert.NotEqual(Color.Lime.ToArgb(), Screen.PixelAt(new Point(form.Right - 8, form.Bottom - 8)).ToArgb());
-			Screen.AssertColor(Color.Lime, Screen.PixelAt(new Point(form.Left + 8, form.Bottom - 8)));
+			Display.AssertColor(Color.Lime, Display.PixelAt(new Point(form.Right - 8, form.Top + 6)));
+			Assert.NotEqual(Color.Lime.ToArgb(), Display.PixelAt(new Point(form.Left + 8, form.Top + 6)).ToArgb());
+			Assert.NotEqual(Color.Lime.ToArgb(), Display.PixelAt(new Point(form.Right - 8, form.Bottom - 8)).ToArgb());
+			Display.AssertColor(Color.Lime, Display.PixelAt(new Point(form.Left + 8, form.Bottom - 8)));
 		}
 
 		[Fact]
@@ -109,13 +109,13 @@ namespace GARLAVIO.Tests
 			int top = forms[0].Top;
 
 			popup.Close(false, "b");
-			Screen.Pump(200);
+			Display.Pump(200);
 			Assert.Equal(new[] { "Closed b" }, events);
 			Assert.True(forms[1].IsDisposed);
 			Assert.Equal(top + forms[0].Height - 2, forms[0].Top);
 
 			popup.Close(true);
-			Assert.True(Screen.WaitFor(() => forms[2].IsDisposed), "the newest did not close");
+			Assert.True(Display.WaitFor(() => forms[2].IsDisposed), "the newest did not close");
 			Assert.False(forms[0].IsDisposed);
 		}
 
@@ -124,19 +124,19 @@ namespace GARLAVIO.Tests
 		{
 			popup.WaitTime = 1;
 			Form form = ShowAndWait("wait");
-			Screen.XDoTool(string.Format("mousemove {0} {1}", form.Left + form.Width / 2, form.Top + form.Height / 2));
-			Screen.Pump(2000);
+			Display.XDoTool(string.Format("mousemove {0} {1}", form.Left + form.Width / 2, form.Top + form.Height / 2));
+			Display.Pump(2000);
 			Assert.False(form.IsDisposed, "it faded while the mouse was over it");
 
-			Screen.XDoTool("mousemove 0 0");
-			Assert.True(Screen.WaitFor(() => form.IsDisposed, 4000), "it did not fade after the mouse left");
+			Display.XDoTool("mousemove 0 0");
+			Assert.True(Display.WaitFor(() => form.IsDisposed, 4000), "it did not fade after the mouse left");
 		}
 
 		[Fact]
 		public void WaitTime_ZeroStays()
 		{
 			Form form = ShowAndWait("stay");
-			Screen.Pump(2000);
+			Display.Pump(2000);
 			Assert.False(form.IsDisposed);
 			Assert.True(popup.Visible);
 		}
@@ -151,10 +151,10 @@ namespace GARLAVIO.Tests
 			popup.MouseUp += delegate { events.Add("MouseUp"); };
 			Form form = ShowAndWait("t");
 
-			Screen.Click(InTitle(form));
+			Display.Click(InTitle(form));
 
 			Assert.Equal(new[] { "MouseDown", "TitleClicked t title key", "Click t", "MouseUp" }, events);
-			Assert.True(Screen.WaitFor(() => form.IsDisposed), "an unhandled click did not close it");
+			Assert.True(Display.WaitFor(() => form.IsDisposed), "an unhandled click did not close it");
 		}
 
 		[Fact]
@@ -168,8 +168,8 @@ namespace GARLAVIO.Tests
 			};
 			Form form = ShowAndWait("m");
 
-			Screen.Click(InMessage(form));
-			Screen.Pump(1000);
+			Display.Click(InMessage(form));
+			Display.Pump(1000);
 
 			Assert.Equal(new[] { "MessageClicked m message key" }, events);
 			Assert.False(form.IsDisposed);
@@ -193,15 +193,15 @@ namespace GARLAVIO.Tests
 			Form form = ShowAndWait("x");
 			Point button = new Point(form.Right - 11, form.Top + 10);
 
-			Screen.Click(InMessage(form));
-			Screen.Click(button);
-			Screen.Pump(500);
+			Display.Click(InMessage(form));
+			Display.Click(button);
+			Display.Pump(500);
 			Assert.Equal(new[] { "MessageClicked x", "CloseButtonClicked x" }, events);
 			Assert.False(form.IsDisposed);
 
 			handled = false;
-			Screen.Click(button);
-			Assert.True(Screen.WaitFor(() => form.IsDisposed), "an unhandled close button did not close it");
+			Display.Click(button);
+			Assert.True(Display.WaitFor(() => form.IsDisposed), "an unhandled close button did not close it");
 		}
 
 		[Fact]
@@ -219,7 +219,7 @@ namespace GARLAVIO.Tests
 			Assert.Equal("p", last.Id);
 			Assert.Equal(last.TitleRectangle.Bottom, last.MessageRectangle.Top);
 			Assert.Equal(form.Height, last.MessageRectangle.Bottom);
-			Screen.AssertColor(Color.Lime, Screen.PixelAt(InMessage(form)));
+			Display.AssertColor(Color.Lime, Display.PixelAt(InMessage(form)));
 		}
 
 		[Fact]
@@ -227,16 +227,16 @@ namespace GARLAVIO.Tests
 		{
 			Form form = ShowAndWait("q");
 
-			Screen.XDoTool(string.Format("mousemove {0} {1}", InTitle(form).X, InTitle(form).Y));
+			Display.XDoTool(string.Format("mousemove {0} {1}", InTitle(form).X, InTitle(form).Y));
 			Assert.True(popup.IsCursorInTitle());
 			Assert.False(popup.IsCursorInMessage());
 			Assert.Equal("q", popup.GetWindowIdUnderCursor());
 
-			Screen.XDoTool(string.Format("mousemove {0} {1}", InMessage(form).X, InMessage(form).Y));
+			Display.XDoTool(string.Format("mousemove {0} {1}", InMessage(form).X, InMessage(form).Y));
 			Assert.False(popup.IsCursorInTitle());
 			Assert.True(popup.IsCursorInMessage());
 
-			Screen.XDoTool("mousemove 0 0");
+			Display.XDoTool("mousemove 0 0");
 			Assert.False(popup.IsCursorInMessage());
 			Assert.Null(popup.GetWindowIdUnderCursor());
 		}

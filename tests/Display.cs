@@ -14,7 +14,7 @@ namespace GARLAVIO.Tests
 	/// <summary>
 	/// Drives the X display as a user would: pumps the message loop, moves and clicks the mouse, presses keys.
 	/// </summary>
-	static class Screen
+	static class Display
 	{
 		/// <summary>
 		/// Pumps messages until the condition holds; false after the timeout.
