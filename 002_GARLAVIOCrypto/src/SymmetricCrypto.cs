@@ -139,26 +139,17 @@ namespace GARLAVIO.Crypto
 		/// <param name="eventKey">Caller's object that the events carry.</param>
 		public void EncryptAsync(string source, object eventKey)
 		{
-			SymmetricAlgorithmEngine engine = CreateEngine();
-			engine.AsyncSource = source;
-			RunAsync(engine, AsyncMethods.MemoryEncrypt, eventKey);
+			TextAsync(source, AsyncMethods.MemoryEncrypt, eventKey);
 		}
 
 		public void EncryptAsync(Stream source, Stream destination, object eventKey)
 		{
-			SymmetricAlgorithmEngine engine = CreateEngine();
-			engine.AsyncStreamSource = source;
-			engine.AsyncStreamDestintation = destination;
-			RunAsync(engine, AsyncMethods.StreamEncrypt, eventKey);
+			StreamAsync(source, destination, AsyncMethods.StreamEncrypt, eventKey);
 		}
 
 		public void EncryptAsync(string sourceFile, string destinationFile, bool overwrite, object eventKey)
 		{
-			SymmetricAlgorithmEngine engine = CreateEngine();
-			engine.AsyncSourceFile = sourceFile;
-			engine.AsyncDestinationFile = destinationFile;
-			engine.AsyncOverwrite = overwrite;
-			RunAsync(engine, AsyncMethods.FileEncrypt, eventKey);
+			FileAsync(sourceFile, destinationFile, overwrite, AsyncMethods.FileEncrypt, eventKey);
 		}
 
 		/// <summary>
@@ -167,26 +158,17 @@ namespace GARLAVIO.Crypto
 		/// <param name="eventKey">Caller's object that the events carry.</param>
 		public void DecryptAsync(string source, object eventKey)
 		{
-			SymmetricAlgorithmEngine engine = CreateEngine();
-			engine.AsyncSource = source;
-			RunAsync(engine, AsyncMethods.MemoryDecrypt, eventKey);
+			TextAsync(source, AsyncMethods.MemoryDecrypt, eventKey);
 		}
 
 		public void DecryptAsync(Stream source, Stream destination, object eventKey)
 		{
-			SymmetricAlgorithmEngine engine = CreateEngine();
-			engine.AsyncStreamSource = source;
-			engine.AsyncStreamDestintation = destination;
-			RunAsync(engine, AsyncMethods.StreamDecrypt, eventKey);
+			StreamAsync(source, destination, AsyncMethods.StreamDecrypt, eventKey);
 		}
 
 		public void DecryptAsync(string sourceFile, string destinationFile, bool overwrite, object eventKey)
 		{
-			SymmetricAlgorithmEngine engine = CreateEngine();
-			engine.AsyncSourceFile = sourceFile;
-			engine.AsyncDestinationFile = destinationFile;
-			engine.AsyncOverwrite = overwrite;
-			RunAsync(engine, AsyncMethods.FileDecrypt, eventKey);
+			FileAsync(sourceFile, destinationFile, overwrite, AsyncMethods.FileDecrypt, eventKey);
 		}
 
 		#endregion
@@ -201,6 +183,30 @@ namespace GARLAVIO.Crypto
 			engine.Key = _key;
 			engine.Iv = _iv;
 			return engine;
+		}
+
+		private void TextAsync(string source, AsyncMethods method, object eventKey)
+		{
+			SymmetricAlgorithmEngine engine = CreateEngine();
+			engine.AsyncSource = source;
+			RunAsync(engine, method, eventKey);
+		}
+
+		private void StreamAsync(Stream source, Stream destination, AsyncMethods method, object eventKey)
+		{
+			SymmetricAlgorithmEngine engine = CreateEngine();
+			engine.AsyncStreamSource = source;
+			engine.AsyncStreamDestintation = destination;
+			RunAsync(engine, method, eventKey);
+		}
+
+		private void FileAsync(string sourceFile, string destinationFile, bool overwrite, AsyncMethods method, object eventKey)
+		{
+			SymmetricAlgorithmEngine engine = CreateEngine();
+			engine.AsyncSourceFile = sourceFile;
+			engine.AsyncDestinationFile = destinationFile;
+			engine.AsyncOverwrite = overwrite;
+			RunAsync(engine, method, eventKey);
 		}
 
 		private void RunAsync(SymmetricAlgorithmEngine engine, AsyncMethods method, object eventKey)
