@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 namespace GARLAVIO.Crypto.Blowfish
 {
 	/// <summary>
-	/// Blowfish as a SymmetricAlgorithm: CBC mode, 64-bit blocks and IV, keys of 32 to 448 bits (40 by default).
+	/// Blowfish as a SymmetricAlgorithm: CBC mode, PKCS7 padding, 64-bit blocks and IV, keys of 32 to 448 bits (40 by default).
 	/// </summary>
 	sealed class BlowfishAlgorithm : SymmetricAlgorithm
 	{
@@ -25,12 +25,12 @@ namespace GARLAVIO.Crypto.Blowfish
 
 		public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
 		{
-			return new BlowfishTransform(new BlowfishCBC(rgbKey, rgbIV), Padding, true);
+			return new BlowfishTransform(new BlowfishCBC(rgbKey, rgbIV), true);
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
 		{
-			return new BlowfishTransform(new BlowfishCBC(rgbKey, rgbIV), Padding, false);
+			return new BlowfishTransform(new BlowfishCBC(rgbKey, rgbIV), false);
 		}
 
 		public override void GenerateKey()
@@ -57,7 +57,7 @@ namespace GARLAVIO.Crypto.Blowfish
 	}
 
 	/// <summary>
-	/// Runs BlowfishCBC over whole blocks for a CryptoStream, adding or removing the padding at the end.
+	/// Runs BlowfishCBC over whole blocks for a CryptoStream, adding or removing the PKCS7 padding at the end.
 	/// </summary>
 	sealed class BlowfishTransform : ICryptoTransform
 	{
@@ -66,7 +66,6 @@ namespace GARLAVIO.Crypto.Blowfish
 		private const int BlockSize = 8;
 
 		private BlowfishCBC cipher;
-		private PaddingMode padding;
 		private bool encrypting;
 		private byte[] heldBlock;
 
@@ -74,13 +73,9 @@ namespace GARLAVIO.Crypto.Blowfish
 
 		#region Constructor
 
-		public BlowfishTransform(BlowfishCBC cipher, PaddingMode padding, bool encrypting)
+		public BlowfishTransform(BlowfishCBC cipher, bool encrypting)
 		{
-			if (padding != PaddingMode.PKCS7 && padding != PaddingMode.Zeros && padding != PaddingMode.None)
-				throw new CryptographicException("Blowfish supports the padding modes PKCS7, Zeros and None.");
-
 			this.cipher = cipher;
-			this.padding = padding;
 			this.encrypting = encrypting;
 		}
 
@@ -111,7 +106,7 @@ namespace GARLAVIO.Crypto.Blowfish
 		public int TransformBlock(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset)
 		{
 			byte[] data = Crypt(inputBuffer, inputOffset, inputCount);
-			if (encrypting || padding != PaddingMode.PKCS7)
+			if (encrypting)
 			{
 				Buffer.BlockCopy(data, 0, outputBuffer, outputOffset, data.Length);
 				return data.Length;
@@ -136,23 +131,14 @@ namespace GARLAVIO.Crypto.Blowfish
 			if (encrypting)
 			{
 				int padLength = BlockSize - inputCount % BlockSize;
-				if (padding == PaddingMode.None || (padding == PaddingMode.Zeros && padLength == BlockSize))
-					padLength = 0;
-
 				byte[] padded = new byte[inputCount + padLength];
 				Buffer.BlockCopy(inputBuffer, inputOffset, padded, 0, inputCount);
-				if (padding == PaddingMode.PKCS7)
-				{
-					for (int i = inputCount; i < padded.Length; i++)
-						padded[i] = (byte)padLength;
-				}
+				for (int i = inputCount; i < padded.Length; i++)
+					padded[i] = (byte)padLength;
 				return Crypt(padded, 0, padded.Length);
 			}
 
 			byte[] data = Crypt(inputBuffer, inputOffset, inputCount);
-			if (padding != PaddingMode.PKCS7)
-				return data;
-
 			byte[] all = new byte[(heldBlock == null ? 0 : BlockSize) + data.Length];
 			if (heldBlock != null)
 				Buffer.BlockCopy(heldBlock, 0, all, 0, BlockSize);
