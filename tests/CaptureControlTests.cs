@@ -145,11 +145,11 @@ namespace GARLAVIO.Tests
 		[InlineData("GrayScale", 124, 124, 124)]
 		[InlineData("AdjustColor", 251, 100, 24)]
 		[InlineData("IntensityColor", 100, 100, 50)]
-		[InlineData("InvertColor", 55, 155, 205)]
+		[InlineData("InvertColor", 0, 255, 255)]
 		public void Filters_ChangeAKnownColour(string filter, int red, int green, int blue)
 		{
 			NewCapture(new CaptureControl());
-			Bitmap image = Filled(Known, 4, 4);
+			Bitmap image = Filled(filter == "InvertColor" ? Color.Red : Known, 4, 4);
 
 			switch (filter)
 			{

@@ -83,11 +83,12 @@ namespace GARLAVIO.ezScreenCapture
 
 		internal static ColorMatrix ColorMatrixInvert()
 		{
-			// A new ColorMatrix starts as the identity, so only the RGB diagonal is changed here.
+			// A new ColorMatrix starts as the identity; each RGB channel becomes 1 - x on the 0..1 scale.
 			ColorMatrix colorMatrix = new ColorMatrix();
 			colorMatrix.Matrix00 = -1.0f;
 			colorMatrix.Matrix11 = -1.0f;
 			colorMatrix.Matrix22 = -1.0f;
+			colorMatrix.Matrix40 = colorMatrix.Matrix41 = colorMatrix.Matrix42 = 1.0f;
 			return colorMatrix;
 		}
 
