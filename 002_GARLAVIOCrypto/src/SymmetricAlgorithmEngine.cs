@@ -494,12 +494,12 @@ namespace GARLAVIO.Crypto
 				if (this.CharacterSet == CharSet.UniCode)
 				{
 					UnicodeEncoding	uTemp	= new UnicodeEncoding();
-					return uTemp.GetString(Result).Replace("؆", "");
+					return uTemp.GetString(Result);
 				}
 				else
 				{
 					ASCIIEncoding	aTemp	= new ASCIIEncoding();
-					return aTemp.GetString(Result).Replace("\u0001", "");
+					return aTemp.GetString(Result);
 				}
 			}
 			catch(Exception ex)
