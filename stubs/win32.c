@@ -190,6 +190,12 @@ void *CreateCompatibleBitmap(void *hDC, int nWidth, int nHeight)
 	return bitmap;
 }
 
+int DeleteObject(void *hObject)
+{
+	int (*dispose)(void *) = gdiplus("GdipDisposeImage");
+	return dispose && dispose(hObject) == 0;
+}
+
 void *SelectObject(void *hDC, void *hObject)
 {
 	DC *dc = hDC;

@@ -352,7 +352,7 @@ namespace GARLAVIO.ezScreenCapture
 					gBitBlt.DrawImage(BackgroundImg, recOld, recOld, GraphicsUnit.Pixel);
 
 				gBitBlt.DrawImage(OverlayImg, rec, rec, GraphicsUnit.Pixel);
-				gBitBlt.DrawRectangle(new Pen(Color.Black), new Rectangle(rec.X, rec.Y, rec.Width - 1, rec.Height - 1));
+				gBitBlt.DrawRectangle(Pens.Black, new Rectangle(rec.X, rec.Y, rec.Width - 1, rec.Height - 1));
 
 				G.DrawImage(BitBlt, 0, 0);
 				G.Dispose();
@@ -382,7 +382,7 @@ namespace GARLAVIO.ezScreenCapture
 			
 			if (aScreens.Length > 1 && MultiScreenCapture == true)
 			{
-				rec = new Rectangle(0, 0, aScreens[0].Bounds.Width + aScreens[1].Bounds.Width, aScreens[0].Bounds.Height);
+				rec = SystemInformation.VirtualScreen;
 			}
 			else
 			{
@@ -404,6 +404,7 @@ namespace GARLAVIO.ezScreenCapture
 
 			if (BitBlt != null)
 			{
+				gBitBlt.Dispose();
 				BitBlt.Dispose();
 				BitBlt = null;
 			}
@@ -411,7 +412,6 @@ namespace GARLAVIO.ezScreenCapture
 			if (CaptureType == CaptureTypes.Region)
 			{
 				ScreenCanvas.Bounds = rec;
-				BackgroundImg = new Bitmap(rec.Width, rec.Height);
 				BackgroundImg = CaptureScreen.GetDesktopImage(MultiScreenCapture);
 				OverlayImg = new Bitmap(BackgroundImg);
 
@@ -433,15 +433,11 @@ namespace GARLAVIO.ezScreenCapture
 			}
 			else
 			{
-				if (Image == null)
-				{
-					Image = new Bitmap(rec.Width, rec.Height);
-				}
-				else
+				ScreenCanvas.Dispose();
+				if (Image != null)
 				{
 					Image.Dispose();
 					Image=null;
-					Image = new Bitmap(rec.Width, rec.Height);
 				}
 
   				Image = CaptureScreen.GetDesktopImage(MultiScreenCapture);

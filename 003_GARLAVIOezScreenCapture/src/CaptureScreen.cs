@@ -39,15 +39,20 @@ namespace GARLAVIO.ezScreenCapture
 			if (m_HBitmap != IntPtr.Zero)
 			{
 				IntPtr hOld = (IntPtr) GDI32.SelectObject( hMemDC, m_HBitmap);
-				GDI32.BitBlt(hMemDC, 0, 0, size.cx, size.cy, hDC, 0, 0, GDI32.SRCCOPY);
+				GDI32.BitBlt(hMemDC, 0, 0, size.cx, size.cy, hDC, allowMulitScreen ? User32.GetSystemMetrics(SM.SM_XVIRTUALSCREEN) : 0, allowMulitScreen ? User32.GetSystemMetrics(SM.SM_YVIRTUALSCREEN) : 0, GDI32.SRCCOPY);
 				// The original bitmap must be selected back into the memory DC before that DC is
 				// deleted.
 				GDI32.SelectObject(hMemDC, hOld);
 				GDI32.DeleteDC(hMemDC);
 				User32.ReleaseDC( User32.GetDesktopWindow(), hDC );		
 				
-				return Image.FromHbitmap(m_HBitmap);								
+				// FromHbitmap copies the bitmap, so the GDI bitmap is deleted after it.
+				Bitmap image = Image.FromHbitmap(m_HBitmap);
+				GDI32.DeleteObject(m_HBitmap);
+				return image;
 			}
+			GDI32.DeleteDC(hMemDC);
+			User32.ReleaseDC(User32.GetDesktopWindow(), hDC);
 			return null;
 		}
 	}

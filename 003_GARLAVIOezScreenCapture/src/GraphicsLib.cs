@@ -76,7 +76,7 @@ namespace GARLAVIO.ezScreenCapture
 			 new float[] {0, green, 0, 0, 0},
 			 new float[] {0, 0, blue, 0, 0},
 			 new float[] {0, 0, 0, alpha, 0},
-			 new float[] {0, 0, 0, 0, 0, 1}});
+			 new float[] {0, 0, 0, 0, 1}});
 
 			return colorMatrix;
 		}	

@@ -60,6 +60,9 @@ namespace GARLAVIO.ezScreenCapture
 
 		[DllImport("gdi32.dll")]
 		internal static extern bool DeleteDC(IntPtr hDC);
+
+		[DllImport("gdi32.dll")]
+		internal static extern bool DeleteObject(IntPtr hObject);
 	}
 
 	#endregion
@@ -73,6 +76,8 @@ namespace GARLAVIO.ezScreenCapture
 	{
 		SM_CXSCREEN = 0,
 		SM_CYSCREEN = 1,
+		SM_XVIRTUALSCREEN = 76,
+		SM_YVIRTUALSCREEN = 77,
 		SM_CXVIRTUALSCREEN = 78,
 		SM_CYVIRTUALSCREEN = 79
 	}
