@@ -131,6 +131,8 @@ namespace GARLAVIO.AlertPOP
 					FadeInTimer.Dispose();
 				}
 				RHandler.Clear();
+				close_down.Dispose();
+				close_up.Dispose();
 			}
 			base.Dispose(disposing);
 		}
@@ -153,7 +155,7 @@ namespace GARLAVIO.AlertPOP
 
 		internal void ShowMessage()
 		{
-			int temp = IsTopMost ? -1 : -1;
+			int temp = IsTopMost ? -1 : -2;
 			Win32.SetWindowPos(this.Handle.ToInt32(), temp, 
 				DesktopRec.Width - Width, DesktopBounds.Bottom, 0, 0, 
 				(int)Win32.Messages.SWP_NOACTIVATE |
@@ -500,7 +502,8 @@ namespace GARLAVIO.AlertPOP
 				}
 				if (BorderStyle == Border3DStyle.Flat || BorderStyle == Border3DStyle.Adjust)
 				{
-					g.DrawRectangle(new Pen(BorderColor), 0, 0, Width - 1, Height - 1);
+					using (Pen borderPen = new Pen(BorderColor))
+						g.DrawRectangle(borderPen, 0, 0, Width - 1, Height - 1);
 				}
 				else
 				{
@@ -511,6 +514,9 @@ namespace GARLAVIO.AlertPOP
 					FirstPaint = false;
 					Win32.MoveWindow(Handle.ToInt32(), DesktopRec.Width - wh, DesktopRec.Bottom + 1, wh, hi, true);
 				}
+				msgBrush.Dispose();
+				titleBrush.Dispose();
+				format.Dispose();
 			}
 			catch(Exception ex)
 			{
@@ -581,8 +587,8 @@ namespace GARLAVIO.AlertPOP
 			Rectangle fillRec = new Rectangle(rec.X, rec.Y, rec.Width, rec.Height);
 			
 			fillRec.Inflate(0, 1);
-			LinearGradientBrush brush = new LinearGradientBrush(fillRec, color1, color2, mode);
-			g.FillRectangle(brush, rec);
+			using (LinearGradientBrush brush = new LinearGradientBrush(fillRec, color1, color2, mode))
+				g.FillRectangle(brush, rec);
 		}
 
 		#endregion Private methods
@@ -614,7 +620,7 @@ namespace GARLAVIO.AlertPOP
 		}
 		internal void Remove(int index)
 		{
-			RegionCol.Remove(index);
+			RegionCol.Remove(new ArrayList(RegionCol.Keys)[index]);
 		}
 		internal void Remove(string key)
 		{

@@ -534,9 +534,9 @@ namespace GARLAVIO.AlertPOP
                         i += 1;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    throw new ArgumentOutOfRangeException("AlertPOP", i, "To many windows open");
+                    throw new ArgumentOutOfRangeException("To many windows open", ex);
                 }
             }
 
