@@ -69,7 +69,7 @@ namespace GARLAVIO.AlertPOP
 		private float FadeCounter;
 
 		private Rectangle DesktopRec;
-		private Rectangle DesktopBounds;
+		private Rectangle ScreenBounds;
 		private int WaitCount;
 		private bool FirstPaint = true;
 
@@ -99,7 +99,7 @@ namespace GARLAVIO.AlertPOP
 			FadeOutTimer.Tick += new EventHandler(FadeOutTimer_Tick);
 			WaitTimer.Tick += new EventHandler(WaitTimer_Tick);
 			DesktopRec = Screen.GetWorkingArea(this);
-			DesktopBounds = Screen.GetBounds(this);
+			ScreenBounds = Screen.GetBounds(this);
 			FormBorderStyle = FormBorderStyle.None;
 			ShowInTaskbar = false;
 			Opacity = 0.0;
@@ -155,9 +155,9 @@ namespace GARLAVIO.AlertPOP
 
 		internal void ShowMessage()
 		{
-			int temp = IsTopMost ? -1 : -2;
-			Win32.SetWindowPos(this.Handle.ToInt32(), temp, 
-				DesktopRec.Width - Width, DesktopBounds.Bottom, 0, 0, 
+			int insertAfter = IsTopMost ? -1 : -2;
+			Win32.SetWindowPos(this.Handle.ToInt32(), insertAfter, 
+				DesktopRec.Width - Width, ScreenBounds.Bottom, 0, 0, 
 				(int)Win32.Messages.SWP_NOACTIVATE |
 				(int)Win32.Messages.SWP_NOSIZE | 
 				(int)Win32.Messages.SWP_SHOWWINDOW);
@@ -181,17 +181,7 @@ namespace GARLAVIO.AlertPOP
 
 		internal bool Inbound(int x, int y, out string ctlName)
 		{
-			string outStr;
-			bool result = RHandler.InBounds(x, y, out outStr);
-			if (outStr != null)
-			{
-				ctlName = outStr;
-			}
-			else
-			{
-				ctlName = null;
-			}
-			return result;
+			return RHandler.InBounds(x, y, out ctlName);
 		}
 
 		internal bool InboundControl(int x, int y, string ctlName)
@@ -315,8 +305,7 @@ namespace GARLAVIO.AlertPOP
 			{
 				ControlPaint.DrawImageDisabled(g, close_down, Width - 18, 3, Color.Transparent);
 			}
-			string abc = "button";
-		     RHandler.Add(new Region(new Rectangle(Width - 18, 3, 14, 14)), abc);
+		     RHandler.Add(new Region(new Rectangle(Width - 18, 3, 14, 14)), "button");
 		}
 
 		#endregion Overriden by Developers
@@ -325,15 +314,15 @@ namespace GARLAVIO.AlertPOP
 
 		private void WindowPaint(System.Drawing.Graphics g)
 		{
-			StringAlignment sa = StringFormat.GenericTypographic.LineAlignment;
-			StringAlignment sh = StringFormat.GenericTypographic.Alignment;
+			StringAlignment lineAlignment = StringFormat.GenericTypographic.LineAlignment;
+			StringAlignment alignment = StringFormat.GenericTypographic.Alignment;
 			try
 			{
 				SolidBrush msgBrush = new SolidBrush(MsgForeColor);
 				SolidBrush titleBrush = new SolidBrush(TitleForeColor);
 				SizeF maxSize;
-				int hi = 0;
-				int wh = 0;
+				int windowHeight = 0;
+				int windowWidth = 0;
 				maxSize = new SizeF(0, 700);
 				StringFormat.GenericTypographic.Alignment = StringAlignment.Near;
 				StringFormat.GenericTypographic.LineAlignment = StringAlignment.Center;
@@ -343,7 +332,7 @@ namespace GARLAVIO.AlertPOP
 					int chars;
 					int lines;
 					Rectangle ImageRec = new Rectangle(0, 0, 0, 0);
-					SizeF msgStringSz = MeasureString( g, TitleMessage, TitleFont, format);
+					SizeF titleStringSz = MeasureString( g, TitleMessage, TitleFont, format);
 					Image TitleImg = null;
 					if(ImageList != null)
 					{
@@ -362,7 +351,7 @@ namespace GARLAVIO.AlertPOP
 						ImageRec.Width = TitleImg.Width + 4;
 						ImageRec.Height = TitleImg.Height;
 					}
-					if (msgStringSz.Width > 300)
+					if (titleStringSz.Width > 300)
 					{
 						if (TitleImg != null)
 						{
@@ -373,11 +362,11 @@ namespace GARLAVIO.AlertPOP
 					}
 					else
 					{
-						maxSize.Width = msgStringSz.Width + 10 + ImageRec.Width;
+						maxSize.Width = titleStringSz.Width + 10 + ImageRec.Width;
 					}
 					if (CloseButton)
 						maxSize.Width =maxSize.Width + 16;
-					wh = Convert.ToInt32(maxSize.Width);
+					windowWidth = Convert.ToInt32(maxSize.Width);
 					
 					SizeF stringSize = g.MeasureString(TitleMessage, TitleFont, maxSize, format, out chars, out lines);
 					Size size = new Size(0, 0);
@@ -385,36 +374,33 @@ namespace GARLAVIO.AlertPOP
 					size.Height = Convert.ToInt32(Math.Ceiling(stringSize.Height));
 					if (ImageRec.Height > size.Height)
 						size.Height = ImageRec.Height + 1;
-					hi = Convert.ToInt32(size.Height);
+					windowHeight = size.Height;
 					if (BackgroundImage == null)
 					{
-						DrawGradient(g, TitleBC1, TitleBC2, TitleGradientDir, new Rectangle(0, 1, Width, hi));
+						DrawGradient(g, TitleBC1, TitleBC2, TitleGradientDir, new Rectangle(0, 1, Width, windowHeight));
 					}
 						
-					TitleRect = new Rectangle(1, 0, Width - 2, hi);
+					TitleRect = new Rectangle(1, 0, Width - 2, windowHeight);
 					if (TitleImg != null)
 					{
 						if (TitleImageAlign == ImageAlignment.Left)
 						{
 							g.DrawImage(TitleImg, 4, 2, TitleImg.Width, TitleImg.Height);
-							g.DrawString(TitleMessage, TitleFont, titleBrush, new RectangleF(4 + ImageRec.Width, 2, (float)size.Width, hi), format);
-							string titleString = "title";
-						    RHandler.Add(new Region(new Rectangle(0, 0, wh, hi)), titleString);
+							g.DrawString(TitleMessage, TitleFont, titleBrush, new RectangleF(4 + ImageRec.Width, 2, size.Width, windowHeight), format);
+						    RHandler.Add(new Region(new Rectangle(0, 0, windowWidth, windowHeight)), "title");
 						}
 						else if (TitleImageAlign == ImageAlignment.Right)
 						{
 							g.DrawImage(TitleImg, Width - ImageRec.Width - 2, 2, TitleImg.Width, TitleImg.Height);
-							g.DrawString(TitleMessage, TitleFont, titleBrush, new RectangleF(2, 2, (float)wh - ImageRec.Width, hi), format);
-							string titleString = "title";
-						    RHandler.Add(new Region(new Rectangle(0, 0, wh, hi)), titleString);
+							g.DrawString(TitleMessage, TitleFont, titleBrush, new RectangleF(2, 2, windowWidth - ImageRec.Width, windowHeight), format);
+						    RHandler.Add(new Region(new Rectangle(0, 0, windowWidth, windowHeight)), "title");
 							
 						}
 					}
 					else
 					{
-						g.DrawString(TitleMessage, TitleFont, titleBrush, new RectangleF(4, 2, (float)size.Width, hi), format);
-						string titleString = "title";
-						RHandler.Add(new Region(new Rectangle(0, 0, Width, hi)), titleString);
+						g.DrawString(TitleMessage, TitleFont, titleBrush, new RectangleF(4, 2, size.Width, windowHeight), format);
+						RHandler.Add(new Region(new Rectangle(0, 0, Width, windowHeight)), "title");
 					}
 				}
 				if(Message != null) 
@@ -422,7 +408,7 @@ namespace GARLAVIO.AlertPOP
 					int chars;
 					int lines;
 					Rectangle ImageRec = new Rectangle(0, 0, 0, 0);
-					int hii = hi;
+					int messageTop = windowHeight;
 					SizeF msgStringSz = g.MeasureString(Message, MsgFont);
 					Image msgImg = null;
 					if(ImageList != null)
@@ -453,51 +439,48 @@ namespace GARLAVIO.AlertPOP
 							maxSize.Width = msgStringSz.Width + 10 + ImageRec.Width;
 						}
 					}
-					if (wh < maxSize.Width)
+					if (windowWidth < maxSize.Width)
 					{
-						wh = Convert.ToInt32(maxSize.Width);
+						windowWidth = Convert.ToInt32(maxSize.Width);
 					}
 					SizeF stringSize = g.MeasureString(Message, MsgFont, maxSize, format, out chars, out lines);
 					Size size = new Size(0, 0);
 					size.Width = Convert.ToInt32(Math.Ceiling(stringSize.Width));
 					size.Height = Convert.ToInt32(Math.Ceiling(stringSize.Height)) + 4;
-					if (wh < (size.Width + ImageRec.Width + 6))
+					if (windowWidth < (size.Width + ImageRec.Width + 6))
 					{
-						wh = size.Width + ImageRec.Width + 6;
+						windowWidth = size.Width + ImageRec.Width + 6;
 					}
 					if (ImageRec.Height > size.Height)
-						hi = ImageRec.Height + hii;
+						windowHeight = ImageRec.Height + messageTop;
 					else
-						hi = Convert.ToInt32(size.Height + hii);
+						windowHeight = size.Height + messageTop;
 					if (BackgroundImage == null)
 					{
 						DrawGradient(g, MsgBC1, MsgBC2, MsgGradientDir,
-							new Rectangle(1, hii, Width, size.Height));
+							new Rectangle(1, messageTop, Width, size.Height));
 					}
-					MessageRect = new Rectangle(1, hii, Width - 2, size.Height);
+					MessageRect = new Rectangle(1, messageTop, Width - 2, size.Height);
 					
 					if (msgImg != null)
 					{
 						if (MsgImageAlign == ImageAlignment.Left)
 						{
-							g.DrawImage(msgImg, 4, hii, msgImg.Width, msgImg.Height);
-							g.DrawString(Message, MsgFont, msgBrush, new RectangleF(4 + ImageRec.Width, hii, (float)size.Width, size.Height), format);
-							string msgString = "body";
-						    RHandler.Add(new Region(new RectangleF(0, hii, wh, hi)), msgString);
+							g.DrawImage(msgImg, 4, messageTop, msgImg.Width, msgImg.Height);
+							g.DrawString(Message, MsgFont, msgBrush, new RectangleF(4 + ImageRec.Width, messageTop, size.Width, size.Height), format);
+						    RHandler.Add(new Region(new RectangleF(0, messageTop, windowWidth, windowHeight)), "body");
 						}
 						else if (MsgImageAlign == ImageAlignment.Right)
 						{
-							g.DrawImage(msgImg, Width - ImageRec.Width - 2, hii, msgImg.Width, msgImg.Height);
-							g.DrawString(Message, MsgFont, msgBrush, new RectangleF(2, hii, (float)wh - ImageRec.Width, size.Height), format);
-							string msgString = "body";
-						    RHandler.Add(new Region(new Rectangle(0, hii, wh, size.Height)), msgString);
+							g.DrawImage(msgImg, Width - ImageRec.Width - 2, messageTop, msgImg.Width, msgImg.Height);
+							g.DrawString(Message, MsgFont, msgBrush, new RectangleF(2, messageTop, windowWidth - ImageRec.Width, size.Height), format);
+						    RHandler.Add(new Region(new Rectangle(0, messageTop, windowWidth, size.Height)), "body");
 						}
 					}
 					else
 					{
-						g.DrawString(Message, MsgFont, msgBrush, new RectangleF(4, hii, wh, size.Height), format);
-						string msgString = "body";
-						RHandler.Add(new Region(new Rectangle(0, hii, wh, size.Height)), msgString);
+						g.DrawString(Message, MsgFont, msgBrush, new RectangleF(4, messageTop, windowWidth, size.Height), format);
+						RHandler.Add(new Region(new Rectangle(0, messageTop, windowWidth, size.Height)), "body");
 					}
 				}
 				if (BorderStyle == Border3DStyle.Flat || BorderStyle == Border3DStyle.Adjust)
@@ -512,7 +495,7 @@ namespace GARLAVIO.AlertPOP
 				if (FirstPaint)
 				{
 					FirstPaint = false;
-					Win32.MoveWindow(Handle.ToInt32(), DesktopRec.Width - wh, DesktopRec.Bottom + 1, wh, hi, true);
+					Win32.MoveWindow(Handle.ToInt32(), DesktopRec.Width - windowWidth, DesktopRec.Bottom + 1, windowWidth, windowHeight, true);
 				}
 				msgBrush.Dispose();
 				titleBrush.Dispose();
@@ -524,8 +507,8 @@ namespace GARLAVIO.AlertPOP
 			}
 			finally
 			{
-				StringFormat.GenericTypographic.Alignment = sh;
-				StringFormat.GenericTypographic.LineAlignment = sa;
+				StringFormat.GenericTypographic.Alignment = alignment;
+				StringFormat.GenericTypographic.LineAlignment = lineAlignment;
 			}
 		}
 
@@ -671,7 +654,7 @@ namespace GARLAVIO.AlertPOP
 				Region rgn = (Region)ie.Value;
 				Rectangle rec;
 				RectangleF rcf= rgn.GetBounds(g);
-				rec = new Rectangle(Convert.ToInt32(rcf.X), Convert.ToInt32(rgn.GetBounds(g).Y), Convert.ToInt32(rgn.GetBounds(g).Width), Convert.ToInt32(rgn.GetBounds(g).Height));
+				rec = new Rectangle(Convert.ToInt32(rcf.X), Convert.ToInt32(rcf.Y), Convert.ToInt32(rcf.Width), Convert.ToInt32(rcf.Height));
 				g.DrawRectangle(new Pen(Color.GreenYellow), rec);
 			}
 		}
