@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Collections;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows.Forms;
 using System.Timers;
 using GARLAVIO.AlertPOP.License;
@@ -424,11 +423,9 @@ namespace GARLAVIO.AlertPOP
         System.ComponentModel.Description("True when cursor is in the title of any AlertPOP window")]
         public bool IsCursorInTitle()
         {
-            Rectangle r = new Rectangle();
             foreach (IMPOPForm IM in IMFormList)
             {
-                r = IM.RectangleToScreen(IM.TitleRect);
-                if (r.Contains(Cursor.Position))
+                if (IM.RectangleToScreen(IM.TitleRect).Contains(Cursor.Position))
                     return true;
             }
 
@@ -440,11 +437,9 @@ namespace GARLAVIO.AlertPOP
         System.ComponentModel.Description("True when cursor is in the message area of any AlertPOP window")]
         public bool IsCursorInMessage()
         {
-            Rectangle r = new Rectangle();
             foreach (IMPOPForm IM in IMFormList)
             {
-                r = IM.RectangleToScreen(IM.MessageRect);
-                if (r.Contains(Cursor.Position))
+                if (IM.RectangleToScreen(IM.MessageRect).Contains(Cursor.Position))
                     return true;
             }
 
@@ -456,11 +451,9 @@ namespace GARLAVIO.AlertPOP
         System.ComponentModel.Description("Id of AlertPOP window under cursor, or null/Nothing")]
         public object GetWindowIdUnderCursor()
         {
-            Rectangle r = new Rectangle();
             foreach (IMPOPForm IM in IMFormList)
             {
-                r = IM.Bounds;
-                if (r.Contains(Cursor.Position))
+                if (IM.Bounds.Contains(Cursor.Position))
                     return IM.Id;
             }
             return null;
@@ -511,8 +504,7 @@ namespace GARLAVIO.AlertPOP
 
         private void GetOS()
         {
-            StringBuilder str = new StringBuilder(Environment.OSVersion.Version.Major.ToString());
-            if (System.Convert.ToInt32(str.ToString()) >= 5)
+            if (Environment.OSVersion.Version.Major >= 5)
                 _canOSLock = true;
             else
                 _canOSLock = false;
@@ -543,8 +535,7 @@ namespace GARLAVIO.AlertPOP
             //show this message
             IMPOP = new IMPOPForm();
             Rectangle r = System.Windows.Forms.Screen.GetBounds(IMPOP);
-            System.IntPtr handle = IMPOP.Handle;
-            Win32.MoveWindow(handle.ToInt32(), r.Width, r.Bottom, 0, 0, false);
+            Win32.MoveWindow(IMPOP.Handle.ToInt32(), r.Width, r.Bottom, 0, 0, false);
             IMPOP.MouseHover += new EventHandler(this.IMPOP_MouseHover);
             IMPOP.MouseEnter += new EventHandler(this.IMPOP_MouseEnter);
             IMPOP.MouseLeave += new EventHandler(this.IMPOP_MouseLeave);
@@ -797,14 +788,13 @@ namespace GARLAVIO.AlertPOP
         internal void IMPOP_Closed(object sender, System.EventArgs e)
         {
             IMPOPForm _im = (IMPOPForm)sender;
-            object _o = new object();
-            _o = _im.Id;
+            object id = _im.Id;
             if (_im != null)
                 _im.Dispose();
 
             if (Closed != null)
             {
-                APEventArgs _e = new APEventArgs(_o);
+                APEventArgs _e = new APEventArgs(id);
                 Closed(this, _e);
             }
         }
