@@ -17,7 +17,7 @@ namespace GARLAVIO.Crypto
 		internal string   AsyncSourceFile;
 		internal string   AsyncDestinationFile;
 		internal Stream   AsyncStreamSource;
-		internal Stream   AsyncStreamDestintation;
+		internal Stream   AsyncStreamDestination;
 		internal bool     AsyncOverwrite;
 		internal CharSet  CharacterSet;
 		internal bool     PersistentStream;
@@ -70,31 +70,31 @@ namespace GARLAVIO.Crypto
 
 		private Byte[] GetValidKey(string key)
 		{
-			string sTemp;
+			string validKey;
 			if (EncodeMethod.LegalKeySizes.Length > 0)
 			{
-				int lessSize = EncodeMethod.LegalKeySizes[0].MinSize;
+				int keySize = EncodeMethod.LegalKeySizes[0].MinSize;
 
-				while (key.Length * 8 > lessSize && (EncodeMethod.LegalKeySizes[0].SkipSize > 0 && lessSize < EncodeMethod.LegalKeySizes[0].MaxSize))
+				while (key.Length * 8 > keySize && (EncodeMethod.LegalKeySizes[0].SkipSize > 0 && keySize < EncodeMethod.LegalKeySizes[0].MaxSize))
 				{
-					lessSize = lessSize + EncodeMethod.LegalKeySizes[0].SkipSize;
+					keySize = keySize + EncodeMethod.LegalKeySizes[0].SkipSize;
 				}
 
-				if (key.Length * 8 > lessSize)
+				if (key.Length * 8 > keySize)
 				{
-					sTemp = key.Substring(0, lessSize/8);
+					validKey = key.Substring(0, keySize/8);
 				}
 				else
 				{
-					sTemp = key.PadRight(lessSize/8, ' ');
+					validKey = key.PadRight(keySize/8, ' ');
 				}
 			}
 			else
 			{
-				sTemp = key;
+				validKey = key;
 			}
 
-			return Encoding.ASCII.GetBytes(sTemp);
+			return Encoding.ASCII.GetBytes(validKey);
 		}
 
 		private Byte[] GetValidIV(string initVector, int validLength)
@@ -158,7 +158,7 @@ namespace GARLAVIO.Crypto
 					TextCompleted(Encrypting(AsyncSource, this.Key, this.Iv));
 					break;
 				case AsyncMethods.StreamEncrypt:
-					Encrypting(AsyncStreamSource, AsyncStreamDestintation, this.Key, this.Iv);
+					Encrypting(AsyncStreamSource, AsyncStreamDestination, this.Key, this.Iv);
 					break;
 				case AsyncMethods.FileDecrypt:
 					Decrypting(AsyncSourceFile, AsyncDestinationFile, this.Key, Iv, AsyncOverwrite);
@@ -167,7 +167,7 @@ namespace GARLAVIO.Crypto
 					TextCompleted(Decrypting(AsyncSource, this.Key, this.Iv));
 					break;
 				case AsyncMethods.StreamDecrypt:
-					Decrypting(AsyncStreamSource, AsyncStreamDestintation, this.Key, Iv);
+					Decrypting(AsyncStreamSource, AsyncStreamDestination, this.Key, Iv);
 					break;
 			}
 		}
@@ -493,13 +493,11 @@ namespace GARLAVIO.Crypto
 
 				if (this.CharacterSet == CharSet.UniCode)
 				{
-					UnicodeEncoding	uTemp	= new UnicodeEncoding();
-					return uTemp.GetString(Result);
+					return Encoding.Unicode.GetString(Result);
 				}
 				else
 				{
-					ASCIIEncoding	aTemp	= new ASCIIEncoding();
-					return aTemp.GetString(Result);
+					return Encoding.ASCII.GetString(Result);
 				}
 			}
 			catch(Exception ex)

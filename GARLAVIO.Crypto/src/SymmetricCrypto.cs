@@ -196,7 +196,7 @@ namespace GARLAVIO.Crypto
 		{
 			SymmetricAlgorithmEngine engine = CreateEngine();
 			engine.AsyncStreamSource = source;
-			engine.AsyncStreamDestintation = destination;
+			engine.AsyncStreamDestination = destination;
 			RunAsync(engine, method, eventKey);
 		}
 
