@@ -11,35 +11,31 @@ namespace GARLAVIO.ezScreenCapture
 		/// <summary>
 		/// Returns null when the screen-sized bitmap cannot be created; callers must handle that.
 		/// </summary>
-		internal static Bitmap GetDesktopImage(bool allowMulitScreen)
+		internal static Bitmap GetDesktopImage(bool allowMultiScreen)
 		{
 			SIZE size;
 			
-			//Step 1
 			IntPtr hDC = User32.GetDC( User32.GetDesktopWindow());
 			IntPtr hMemDC = GDI32.CreateCompatibleDC( hDC );
 			
-			//Step 2            
-			if(allowMulitScreen)
+			if(allowMultiScreen)
 				size.cx = User32.GetSystemMetrics(SM.SM_CXVIRTUALSCREEN);
 			else
 				size.cx = User32.GetSystemMetrics(SM.SM_CXSCREEN);	
 			// The virtual-screen metrics span every monitor; the plain metrics cover only the
 			// primary one.
-			if (allowMulitScreen)
+			if (allowMultiScreen)
 				size.cy = User32.GetSystemMetrics(SM.SM_CYVIRTUALSCREEN );
 			else
 				size.cy = User32.GetSystemMetrics(SM.SM_CYSCREEN);
 
 
-			//Step 3
 			m_HBitmap = GDI32.CreateCompatibleBitmap(hDC, size.cx, size.cy );
 			
-			//Step 4 
 			if (m_HBitmap != IntPtr.Zero)
 			{
-				IntPtr hOld = (IntPtr) GDI32.SelectObject( hMemDC, m_HBitmap);
-				GDI32.BitBlt(hMemDC, 0, 0, size.cx, size.cy, hDC, allowMulitScreen ? User32.GetSystemMetrics(SM.SM_XVIRTUALSCREEN) : 0, allowMulitScreen ? User32.GetSystemMetrics(SM.SM_YVIRTUALSCREEN) : 0, GDI32.SRCCOPY);
+				IntPtr hOld = GDI32.SelectObject( hMemDC, m_HBitmap);
+				GDI32.BitBlt(hMemDC, 0, 0, size.cx, size.cy, hDC, allowMultiScreen ? User32.GetSystemMetrics(SM.SM_XVIRTUALSCREEN) : 0, allowMultiScreen ? User32.GetSystemMetrics(SM.SM_YVIRTUALSCREEN) : 0, GDI32.SRCCOPY);
 				// The original bitmap must be selected back into the memory DC before that DC is
 				// deleted.
 				GDI32.SelectObject(hMemDC, hOld);
