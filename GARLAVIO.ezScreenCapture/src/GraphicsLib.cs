@@ -8,16 +8,15 @@ namespace GARLAVIO.ezScreenCapture
 	{
 		/// <summary>
 		/// A ColorMatrix multiplies a row vector (R,G,B,A,1), so the last row is an offset added to
-		/// each channel. Here each RGB value is scaled by k. For example, k = 0.5 turns a channel
+		/// each channel. Here R, G and B are each scaled by value. For example, 0.5 turns a channel
 		/// value of 0.8 into 0.4, plus the 0.001 offset.
 		/// </summary>
 		internal static ColorMatrix ColorMatrixContrast(float value)
 		{
-			float k = value;
 			ColorMatrix colorMatrix = new ColorMatrix(new float[][] 
-			{new float[] {k, 0, 0, 0, 0},
-			 new float[] {0, k, 0, 0, 0},
-			 new float[] {0, 0, k, 0, 0},
+			{new float[] {value, 0, 0, 0, 0},
+			 new float[] {0, value, 0, 0, 0},
+			 new float[] {0, 0, value, 0, 0},
 			 new float[] {0, 0, 0, 1, 0},
 			 new float[] {0.001f, 0.001f, 0.001f, 0, 1}});
 
@@ -25,18 +24,17 @@ namespace GARLAVIO.ezScreenCapture
 		}
 
 		/// <summary>
-		/// This adds k to R, G and B on a 0..1 scale. For example, k = 0.8 lifts a channel value of
+		/// This adds value to R, G and B on a 0..1 scale. For example, 0.8 lifts a channel value of
 		/// 0.1 to 0.9, and results are clamped at 1.
 		/// </summary>
 		internal static ColorMatrix ColorMatrixBrightness(float value)
 		{
-			float k = value;
 			ColorMatrix colorMatrix = new ColorMatrix(new float[][] 
 			{new float[] {1, 0, 0, 0, 0},
 			 new float[] {0, 1, 0, 0, 0},
 			 new float[] {0, 0, 1, 0, 0},
 			 new float[] {0, 0, 0, 1, 0},
-			 new float[] {k, k, k, 1, 1}});
+			 new float[] {value, value, value, 1, 1}});
 
 			return colorMatrix;
 		}
@@ -110,15 +108,13 @@ namespace GARLAVIO.ezScreenCapture
 
 		internal static void BitmapContrast(Bitmap bmp, float value)
 		{
-			float k = value;
-
 			Graphics g = Graphics.FromImage(bmp);
 			ImageAttributes imageAttributes = new ImageAttributes();
 
 			ColorMatrix colorMatrix = new ColorMatrix(new float[][] 
-			{new float[] {k, 0, 0, 0, 0},
-			 new float[] {0, k, 0, 0, 0},
-			 new float[] {0, 0, k, 0, 0},
+			{new float[] {value, 0, 0, 0, 0},
+			 new float[] {0, value, 0, 0, 0},
+			 new float[] {0, 0, value, 0, 0},
 			 new float[] {0, 0, 0, 1, 0},
 			 new float[] {0.001f, 0.001f, 0.001f, 0, 1}});
 
@@ -130,8 +126,6 @@ namespace GARLAVIO.ezScreenCapture
 
 		internal static void BitmapBrightness(Bitmap bmp, float value)
 		{
-			float k = value;
-
 			Graphics g = Graphics.FromImage(bmp);
 			ImageAttributes imageAttributes = new ImageAttributes();
 
@@ -140,7 +134,7 @@ namespace GARLAVIO.ezScreenCapture
 			 new float[] {0, 1, 0, 0, 0},
 			 new float[] {0, 0, 1, 0, 0},
 			 new float[] {0, 0, 0, 1, 0},
-			 new float[] {k, k, k, 1, 1}});
+			 new float[] {value, value, value, 1, 1}});
 
 			imageAttributes.SetColorMatrix(colorMatrix);
 			g.DrawImage(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height), 0, 0, bmp.Width, bmp.Height, GraphicsUnit.Pixel, imageAttributes);
@@ -149,20 +143,20 @@ namespace GARLAVIO.ezScreenCapture
 		}
 
 		/// <summary>
-		/// This computes cmTemp[row,col] = sum of f2[row,i] * f1[i,col], the product f2·f1. For row
+		/// This computes result[row,col] = sum of f2[row,i] * f1[i,col], the product f2·f1. For row
 		/// vectors, this applies f2 first and then f1.
 		/// </summary>
 		internal static ColorMatrix MultiplyMatrix(ColorMatrix f1, ColorMatrix f2)
 		{
-			ColorMatrix cmTemp = new ColorMatrix();
+			ColorMatrix result = new ColorMatrix();
 			int n = 5;
-			float[] column0 = new float[5];
+			float[] column = new float[n];
 
 			for (int col = 0; col < n; col++) 
 			{
 				for (int row = 0; row < n; row++) 
 				{
-					column0[row] = f1[row, col];
+					column[row] = f1[row, col];
 				}
 
 				for (int row = 0; row < n; row++) 
@@ -170,12 +164,12 @@ namespace GARLAVIO.ezScreenCapture
 					float s = 0;
 					for (int i = 0; i < n; i++) 
 					{
-						s += f2[row, i] * column0[i];
+						s += f2[row, i] * column[i];
 					}
-					cmTemp[row, col] = s;
+					result[row, col] = s;
 				}
 			}	
-			return cmTemp;
+			return result;
 		}
 
 		internal static void HideTaskBar()
@@ -185,7 +179,7 @@ namespace GARLAVIO.ezScreenCapture
 			IntPtr hwndTask;
 			hwndTask = User32.FindWindow("Shell_TrayWnd", "");
 			// A zero handle means the taskbar window was not found.
-			if (hwndTask.ToString() != "0" )
+			if (hwndTask != IntPtr.Zero)
 			{
 				// ShowWindow with 0 hides the window; ShowTaskBar passes 5 to show it again.
 				User32.ShowWindow(hwndTask.ToInt32(), 0);
@@ -196,7 +190,7 @@ namespace GARLAVIO.ezScreenCapture
 		{
 			IntPtr hwndTask;
 			hwndTask = User32.FindWindow("Shell_TrayWnd", "");
-			if (hwndTask.ToString() != "0" )
+			if (hwndTask != IntPtr.Zero)
 			{
 				User32.ShowWindow(hwndTask.ToInt32(), 5);
 			}
