@@ -36,8 +36,8 @@ namespace GARLAVIO.ezScreenCapture
 			GraphicsLib.ShowTaskBar();
 			CheckAutoHide();
 
-			if (i != null)
-				i(this, new EventArgs());
+			if (imageCapturedEndedHandler != null)
+				imageCapturedEndedHandler(this, new EventArgs());
 		}
 
 		#endregion

@@ -290,16 +290,16 @@ namespace GARLAVIO.ezScreenCapture
 			if (_trial)
 				DisplayTrialMessage(Image);
 
-			if (h != null)
-				h(this, new EventArgs());
+			if (imageCapturedHandler != null)
+				imageCapturedHandler(this, new EventArgs());
 
 			ScreenCanvas.Close();
 			ScreenCanvas.Dispose();
 			GraphicsLib.ShowTaskBar();
 			CheckAutoHide();
 
-			if (i != null)
-				i(this, new EventArgs());
+			if (imageCapturedEndedHandler != null)
+				imageCapturedEndedHandler(this, new EventArgs());
 		}
 
 		private void DisplayTrialMessage (Bitmap image)
@@ -445,14 +445,14 @@ namespace GARLAVIO.ezScreenCapture
 				if (_trial)
 					DisplayTrialMessage(Image);
 
-				if (h != null)
-					h(this, new EventArgs());
+				if (imageCapturedHandler != null)
+					imageCapturedHandler(this, new EventArgs());
 
 				GraphicsLib.ShowTaskBar();
 				CheckAutoHide();
   			
-				if (i != null)
-					i(this, new EventArgs());
+				if (imageCapturedEndedHandler != null)
+					imageCapturedEndedHandler(this, new EventArgs());
 			}
 		}
 
@@ -532,11 +532,11 @@ namespace GARLAVIO.ezScreenCapture
 		public event ImageCapturedHandler ImageCaptured
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { h = (ImageCapturedHandler) 
-					  System.Delegate.Combine(h, value); }
+			add { imageCapturedHandler = (ImageCapturedHandler) 
+					  System.Delegate.Combine(imageCapturedHandler, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { h = (ImageCapturedHandler) 
-						 System.Delegate.Remove(h, value); }
+			remove { imageCapturedHandler = (ImageCapturedHandler) 
+						 System.Delegate.Remove(imageCapturedHandler, value); }
 		}
 
 		public delegate void ImageCapturedEndedHandler(object sender, System.EventArgs e);
@@ -549,15 +549,15 @@ namespace GARLAVIO.ezScreenCapture
 		public event ImageCapturedEndedHandler ImageCapturedEnded
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { i = (ImageCapturedEndedHandler) 
-					  System.Delegate.Combine(i, value); }
+			add { imageCapturedEndedHandler = (ImageCapturedEndedHandler) 
+					  System.Delegate.Combine(imageCapturedEndedHandler, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { i = (ImageCapturedEndedHandler) 
-						 System.Delegate.Remove(i, value); }
+			remove { imageCapturedEndedHandler = (ImageCapturedEndedHandler) 
+						 System.Delegate.Remove(imageCapturedEndedHandler, value); }
 		}
 
-		private ImageCapturedHandler h;
-		private ImageCapturedEndedHandler i;
+		private ImageCapturedHandler imageCapturedHandler;
+		private ImageCapturedEndedHandler imageCapturedEndedHandler;
 	#endregion
 
     #region Methods
